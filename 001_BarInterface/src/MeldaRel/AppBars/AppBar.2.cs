@@ -49,6 +49,14 @@ namespace MeldaRel.AppBars {
 		/// Combines to 0x001F, which sets every Far bit.
 		/// </summary>
 		AllFar = VerticalFar | HorizontalFar,
+		NoAlignment = None,
+		/// <summary>
+		/// The Far bit of each edge alone, without the shared 0x0010.
+		/// </summary>
+		AlignLeft = 0x0001,
+		AlignTop = 0x0002,
+		AlignRight = 0x0004,
+		AlignBottom = 0x0008,
     }
 
 	internal enum WindowMessage {

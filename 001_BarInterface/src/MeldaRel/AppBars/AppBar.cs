@@ -7,6 +7,7 @@ using System.Windows.Forms;
 using Microsoft.Win32;
 using System.Diagnostics;
 using System.Security.Permissions;
+using System.Runtime.InteropServices;
 
 namespace MeldaRel.AppBars
 {
@@ -31,6 +32,19 @@ namespace MeldaRel.AppBars
 		Screen screen;
 		Hashtable aspectRatios;
 		string autoSaveSettingsKey;
+
+		public AppBar()
+		{
+			// A borderless form with no taskbar button: the frame, band and grip are painted in
+			// the non-client area that WM_NCCALCSIZE leaves around the client area.
+			FormBorderStyle = FormBorderStyle.None;
+			ShowInTaskbar = false;
+			StartPosition = FormStartPosition.Manual;
+			TopMost = true;
+			barSize = new Size(150, 150);
+			barSizeIncrement = new Size(10, 10);
+			aspectRatios = new Hashtable();
+		}
 		
 		#region Public Properties
 
@@ -99,16 +113,16 @@ namespace MeldaRel.AppBars
 			switch (Edge)
 			{
 				case DockStyle.Top:
-					if (0 < (ChildControlAlignment.AlignLeft & childControlAlign)) align = DockStyle.Right;
+					if (0 < (ChildControlAlignment.AlignTop & childControlAlign)) align = DockStyle.Right;
 					break;
 				case DockStyle.Left:
-					if (0 < (ChildControlAlignment.AlignTop & childControlAlign)) align = DockStyle.Bottom;
+					if (0 < (ChildControlAlignment.AlignLeft & childControlAlign)) align = DockStyle.Bottom;
 					break;
 				case DockStyle.Bottom:
-					if (0 < (ChildControlAlignment.AlignRight & childControlAlign)) align = DockStyle.Right;
+					if (0 < (ChildControlAlignment.AlignBottom & childControlAlign)) align = DockStyle.Right;
 					break;
 				case DockStyle.Right:
-					if (0 < (ChildControlAlignment.AlignBottom & childControlAlign)) align = DockStyle.Bottom;
+					if (0 < (ChildControlAlignment.AlignRight & childControlAlign)) align = DockStyle.Bottom;
 					break;
 			}
 			return align;
@@ -564,6 +578,7 @@ namespace MeldaRel.AppBars
 			if (IntPtr.Zero != appBarHandle)
 			{
 				APPBARDATA abd = new APPBARDATA(appBarHandle);
+				if (null != autoSaveSettingsKey) SaveSettings(autoSaveSettingsKey);
 				appBarHandle = IntPtr.Zero;
 				Win32.SHAppBarMessage(AppBarMessage.ABM_REMOVE, ref abd);
 			}
@@ -585,6 +600,9 @@ namespace MeldaRel.AppBars
 			}
 			base.OnLoad(e);
 		}
+
+		public new event System.EventHandler DockChanged;
+		protected new virtual void OnDockChanged(System.EventArgs e) { if (null != DockChanged) BeginInvoke(DockChanged, new object[] {this, e}); }
 
 		public event System.EventHandler OrientationChanged;
 		/// <summary>
@@ -655,6 +673,124 @@ namespace MeldaRel.AppBars
 					}
 				}
 			}
+		}
+
+		/// <summary>
+		/// Lays the bar out for its edge and size on its screen. Once the bar is registered, the
+		/// shell is asked for that place on the edge, keeping the bar's thickness, and the window is
+		/// moved there; before that, the window is left alone.
+		/// </summary>
+		private void ReDock()
+		{
+			Rectangle windowBounds;
+			ComputeGeometry(Screen, dock, barSize, out windowBounds, out moverBounds, out sizerBounds, out clientBounds, out closerBounds);
+			if (IntPtr.Zero == appBarHandle) return;
+			APPBARDATA abd = new APPBARDATA(appBarHandle);
+			abd.uEdge = (int) (DockStyle.Left == dock ? AppBarEdge.ABE_LEFT : DockStyle.Top == dock ? AppBarEdge.ABE_TOP
+				: DockStyle.Right == dock ? AppBarEdge.ABE_RIGHT : AppBarEdge.ABE_BOTTOM);
+			abd.rc = new RECT(windowBounds);
+			Win32.SHAppBarMessage(AppBarMessage.ABM_QUERYPOS, ref abd);
+			switch (dock)
+			{
+				case DockStyle.Left: abd.rc.right = abd.rc.left + windowBounds.Width; break;
+				case DockStyle.Top: abd.rc.bottom = abd.rc.top + windowBounds.Height; break;
+				case DockStyle.Right: abd.rc.left = abd.rc.right - windowBounds.Width; break;
+				default: abd.rc.top = abd.rc.bottom - windowBounds.Height; break;
+			}
+			Win32.SHAppBarMessage(AppBarMessage.ABM_SETPOS, ref abd);
+			Win32.SetWindowPos(Handle, IntPtr.Zero, abd.rc.left, abd.rc.top, abd.rc.right - abd.rc.left, abd.rc.bottom - abd.rc.top,
+				SetWindowPosFlag.SWP_NOZORDER | SetWindowPosFlag.SWP_NOACTIVATE);
+		}
+
+		/// <summary>
+		/// The window spans the screen along the edge and is the bar size plus the 4-pixel frame
+		/// across it. Inside the frame, a 17-pixel band at the start holds the close button and then
+		/// the grip, two separator lines follow it, and the client area takes the rest. The sizer is
+		/// the frame side facing the screen centre. All but the window are window-relative.
+		/// </summary>
+		private static void ComputeGeometry(Screen screen, DockStyle dock, Size barSize, out Rectangle window, out Rectangle mover,
+			out Rectangle sizer, out Rectangle client, out Rectangle closer)
+		{
+			Rectangle area = screen.Bounds;
+			closer = new Rectangle(5, 5, 15, 15);
+			if (DockStyle.Left == dock || DockStyle.Right == dock)
+			{
+				window = new Rectangle(DockStyle.Left == dock ? area.Left : area.Right - barSize.Width - 8, area.Top, barSize.Width + 8, area.Height);
+				mover = new Rectangle(22, 4, window.Width - 26, 17);
+				client = new Rectangle(4, 23, barSize.Width, window.Height - 27);
+				sizer = new Rectangle(DockStyle.Left == dock ? window.Width - 4 : 0, 0, 4, window.Height);
+			}
+			else
+			{
+				window = new Rectangle(area.Left, DockStyle.Top == dock ? area.Top : area.Bottom - barSize.Height - 8, area.Width, barSize.Height + 8);
+				mover = new Rectangle(4, 22, 17, window.Height - 26);
+				client = new Rectangle(23, 4, window.Width - 27, barSize.Height);
+				sizer = new Rectangle(0, DockStyle.Top == dock ? window.Height - 4 : 0, window.Width, 4);
+			}
+		}
+
+		protected override void WndProc(ref Message m)
+		{
+			// Non-client messages carry the pointer in screen coordinates; the hit areas are
+			// window-relative.
+			Point point = Control.MousePosition - new Size(Location);
+			MouseEventArgs args = new MouseEventArgs(Control.MouseButtons, 0, Control.MousePosition.X, Control.MousePosition.Y, 0);
+			switch ((WindowMessage) m.Msg)
+			{
+				case WindowMessage.WM_NCCALCSIZE:
+					if (IntPtr.Zero == m.WParam) break;
+					NCCALCSIZE_PARAMS ncp = (NCCALCSIZE_PARAMS) Marshal.PtrToStructure(m.LParam, typeof(NCCALCSIZE_PARAMS));
+					ncp.r0.left += clientBounds.Left;
+					ncp.r0.top += clientBounds.Top;
+					ncp.r0.right -= 4;
+					ncp.r0.bottom -= 4;
+					Marshal.StructureToPtr(ncp, m.LParam, false);
+					m.Result = (IntPtr) NCCalcSizeRedrawFlag.WVR_REDRAW;
+					return;
+				case WindowMessage.WM_NCHITTEST:
+					m.Result = (IntPtr) (clientBounds.Contains(new Point((short) (int) m.LParam, (short) ((int) m.LParam >> 16)) - new Size(Location)) ? 1 : 18); // HTCLIENT, HTBORDER
+					return;
+				case WindowMessage.WM_NCPAINT:
+					IntPtr hdc = Win32.GetWindowDC(Handle);
+					using (Graphics graphics = Graphics.FromHdc(hdc)) OnPaintAdornments(new PaintEventArgs(graphics, new Rectangle(Point.Empty, Size)));
+					Win32.ReleaseDC(Handle, hdc);
+					return;
+				case WindowMessage.WM_NCMOUSEMOVE:
+					OnNonClientMouseMove(args);
+					return;
+				case WindowMessage.WM_NCLBUTTONDOWN:
+					if (closerBounds.Contains(point)) Close();
+					else if (movable && moverBounds.Contains(point)) movesize = MoveSizeMode.Move;
+					else if (sizable && sizerBounds.Contains(point))
+					{
+						movesize = MoveSizeMode.Size;
+						originalBarSize = barSize;
+						moveSizeClickLocation = Control.MousePosition;
+					}
+					if (MoveSizeMode.None != movesize) Capture = true;
+					return;
+				case WindowMessage.WM_MOUSEMOVE:
+					if (MoveSizeMode.None == movesize) break;
+					OnNonClientMouseMove(args);
+					return;
+				case WindowMessage.WM_LBUTTONUP:
+				case WindowMessage.WM_NCLBUTTONUP:
+					if (MoveSizeMode.None == movesize) break;
+					OnNonClientMouseUp(args);
+					return;
+				case WindowMessage.WM_WINDOWPOSCHANGED:
+					if (IntPtr.Zero == appBarHandle) break;
+					APPBARDATA abd = new APPBARDATA(appBarHandle);
+					Win32.SHAppBarMessage(AppBarMessage.ABM_WINDOWPOSCHANGED, ref abd);
+					break;
+				case WindowMessage.WM_APPBAR:
+					// Another bar moved: take this bar's place again; a full-screen window opening
+					// (lParam true) lowers the bar, and its closing raises it again.
+					if (AppBarNotification.ABN_POSCHANGED == (AppBarNotification) (int) m.WParam) ReDock();
+					else if (AppBarNotification.ABN_FULLSCREENAPP == (AppBarNotification) (int) m.WParam) TopMost = IntPtr.Zero == m.LParam;
+					return;
+			}
+			base.WndProc(ref m);
 		}
 
 		protected void GetSettings(Microsoft.Win32.RegistryKey key)
