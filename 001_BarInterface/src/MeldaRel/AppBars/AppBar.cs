@@ -751,6 +751,7 @@ namespace MeldaRel.AppBars
 					m.Result = (IntPtr) (clientBounds.Contains(new Point((short) (int) m.LParam, (short) ((int) m.LParam >> 16)) - new Size(Location)) ? 1 : 18); // HTCLIENT, HTBORDER
 					return;
 				case WindowMessage.WM_NCPAINT:
+					base.WndProc(ref m);
 					IntPtr hdc = Win32.GetWindowDC(Handle);
 					using (Graphics graphics = Graphics.FromHdc(hdc)) OnPaintAdornments(new PaintEventArgs(graphics, new Rectangle(Point.Empty, Size)));
 					Win32.ReleaseDC(Handle, hdc);
