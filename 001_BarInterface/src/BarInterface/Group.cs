@@ -162,11 +162,11 @@ namespace BarInterface {
 		/// Section.RequestSpace grants, which may be less than asked.
 		/// </summary>
 		public void AddItem(Item item) {
-			items.Add(item);
 			item.Width = this.itemPanel.Width;
 			item.Dock = DockStyle.Top;
 			int h = Section.RequestSpace(item.Height);
 			item.Height = h;
+			items.Add(item);
 			itemPanel.Controls.Add(item);
 			ResizeGroup();
 		}
