@@ -102,6 +102,13 @@ namespace BarInterface.Tests
 			Assert.Equal(0, aggregate.Count);
 			Assert.Null(aggregate.Parent);
 			Assert.All(groups, g => Assert.Same(panel, g.Parent));
+			// Once every group is folded, a further request is granted what is free, without failing.
+			Group only = new Group();
+			section = new Section();
+			section.Size = new Size(150, 150);
+			section.AddGroup(only);
+			for (int i = 0; i < 10; i++) NewItem(only);
+			Assert.Null(only.Parent);
 		}
 	
 		[Fact]

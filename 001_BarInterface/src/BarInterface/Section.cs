@@ -276,7 +276,7 @@ namespace BarInterface {
 
 						// Groups are folded from the end of the list until the shortage is
 						// covered.
-						while (shrinkTot < shortage) {
+						while (shrinkTot < shortage && groups.Count > 0) {
 							Group add = (Group)groups[groups.Count - 1];
 							groups.Remove( add );
 							groupPanel.Controls.Remove( add );
@@ -287,7 +287,7 @@ namespace BarInterface {
 						if (shrinkTot > requested)
 							shrinkTot = requested;
 
-					} else {
+					} else if (!failed) {
 						// Time to shrink a group at a time
 						int divGroup = (shortage - shrinkTot) / todo.Count;
 						int extra = shortage - shrinkTot - divGroup * todo.Count;
