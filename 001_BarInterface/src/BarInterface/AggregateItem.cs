@@ -37,7 +37,24 @@ namespace BarInterface {
 		public void AddGroup(Group group) {
 			folded.Add(group);
 			Title = Count + " more";
+		}
+
+		/// <summary>
+		/// Docking places the last control of the panel first, so the aggregate goes last whenever
+		/// a group joins the panel, to stay at the top.
+		/// </summary>
+		protected override void OnParentChanged(EventArgs e) {
+			base.OnParentChanged(e);
+			if (Parent == null)
+				return;
+			Parent.ControlAdded -= new ControlEventHandler(KeepOnTop);
+			Parent.ControlAdded += new ControlEventHandler(KeepOnTop);
 			SendToBack();
+		}
+
+		private void KeepOnTop(object sender, ControlEventArgs e) {
+			if (Parent != null)
+				SendToBack();
 		}
 
 		/// <summary>
