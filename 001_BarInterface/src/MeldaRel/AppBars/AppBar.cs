@@ -729,12 +729,16 @@ namespace MeldaRel.AppBars
 			}
 		}
 
+		/// <summary>
+		/// The pointer in screen coordinates, as the non-client handlers take it.
+		/// </summary>
+		private static MouseEventArgs PointerArgs()
+		{
+			return new MouseEventArgs(Control.MouseButtons, 0, Control.MousePosition.X, Control.MousePosition.Y, 0);
+		}
+
 		protected override void WndProc(ref Message m)
 		{
-			// Non-client messages carry the pointer in screen coordinates; the hit areas are
-			// window-relative.
-			Point point = Control.MousePosition - new Size(Location);
-			MouseEventArgs args = new MouseEventArgs(Control.MouseButtons, 0, Control.MousePosition.X, Control.MousePosition.Y, 0);
 			switch ((WindowMessage) m.Msg)
 			{
 				case WindowMessage.WM_NCCALCSIZE:
@@ -757,9 +761,11 @@ namespace MeldaRel.AppBars
 					Win32.ReleaseDC(Handle, hdc);
 					return;
 				case WindowMessage.WM_NCMOUSEMOVE:
-					OnNonClientMouseMove(args);
+					OnNonClientMouseMove(PointerArgs());
 					return;
 				case WindowMessage.WM_NCLBUTTONDOWN:
+					// The hit areas are window-relative.
+					Point point = Control.MousePosition - new Size(Location);
 					if (closerBounds.Contains(point)) Close();
 					else if (movable && moverBounds.Contains(point)) movesize = MoveSizeMode.Move;
 					else if (sizable && sizerBounds.Contains(point))
@@ -772,12 +778,12 @@ namespace MeldaRel.AppBars
 					return;
 				case WindowMessage.WM_MOUSEMOVE:
 					if (MoveSizeMode.None == movesize) break;
-					OnNonClientMouseMove(args);
+					OnNonClientMouseMove(PointerArgs());
 					return;
 				case WindowMessage.WM_LBUTTONUP:
 				case WindowMessage.WM_NCLBUTTONUP:
 					if (MoveSizeMode.None == movesize) break;
-					OnNonClientMouseUp(args);
+					OnNonClientMouseUp(PointerArgs());
 					return;
 				case WindowMessage.WM_WINDOWPOSCHANGED:
 					if (IntPtr.Zero == appBarHandle) break;
