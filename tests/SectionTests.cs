@@ -72,6 +72,9 @@ namespace BarInterface.Tests
 			group.RemoveItem(items[3]);
 			Assert.Equal(new[] { 37, 38, 38 }, items.Take(3).Select(i => i.Height));
 			Assert.Equal(16 + 113, group.Height);
+			// A smaller section takes only the missing pixels from the items.
+			section.Height = 21 + 100;
+			Assert.Equal(new[] { 27, 28, 29 }, items.Take(3).Select(i => i.Height));
 			// Items never grow past MaxHeight nor shrink below MinHeight.
 			section.Height = 400;
 			Assert.All(items.Take(3), i => Assert.Equal(50, i.Height));
@@ -98,6 +101,9 @@ namespace BarInterface.Tests
 			Assert.Equal(0, aggregate.Top);
 			Assert.Null(groups[1].Parent);
 			Assert.Null(groups[2].Parent);
+			// A smaller section counts the aggregate's own height.
+			section.Height = 140;
+			Assert.Equal(panel.Height, panel.Controls.Cast<Control>().Sum(c => c.Height));
 			section.Height = 400;
 			Assert.Equal(0, aggregate.Count);
 			Assert.Null(aggregate.Parent);
@@ -108,6 +114,18 @@ namespace BarInterface.Tests
 			section.Size = new Size(150, 150);
 			section.AddGroup(only);
 			for (int i = 0; i < 10; i++) NewItem(only);
+			Assert.Null(only.Parent);
+			// A fold that frees more than is missing grants what was asked and keeps the rest free.
+			section = new Section();
+			section.Size = new Size(150, 21 + 100);
+			groups = Enumerable.Range(0, 5).Select(g => new Group()).ToArray();
+			foreach (Group g in groups) section.AddGroup(g);
+			Assert.Equal(30, NewItem(groups[0]).Height);
+			// A shortage beyond all the groups folds every one of them, without failing.
+			section = new Section();
+			section.Size = new Size(150, 21 + 20);
+			section.AddGroup(only = new Group());
+			NewItem(only);
 			Assert.Null(only.Parent);
 		}
 	

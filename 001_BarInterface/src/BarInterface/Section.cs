@@ -217,13 +217,18 @@ namespace BarInterface {
 				freespace = groupPanel.Height;
 				foreach (Group g in groups)
 					freespace -= g.Height;
+				if (groupPanel.Contains(aggItem))
+					freespace -= aggItem.Height;
 
 				foreach (Group g in groups)
 					g.Width = groupPanel.Width;
 
-				if (freespace < 0)
-					RequestSpace(-freespace);
-				else {
+				if (freespace < 0) {
+					int deficit = -freespace;
+					// Cleared first, or RequestSpace would count the deficit twice.
+					freespace = 0;
+					RequestSpace(deficit);
+				} else {
 					int temp = freespace;
 					// ReleaseSpace adds its leftover to freespace, so zeroing here keeps the
 					// surplus from being counted twice.
@@ -246,6 +251,7 @@ namespace BarInterface {
 			else {
 				int shortage = requested - freespace;
 				int shrinkTot = 0;
+				int surplus = 0;
 				bool failed = false;
 
 				//	First shrink all open groups
@@ -284,8 +290,11 @@ namespace BarInterface {
 							shrinkTot += add.Height;
 						}
 
-						if (shrinkTot > requested)
-							shrinkTot = requested;
+						// A folded group may free more than the shortage; the rest stays free.
+						if (shrinkTot > shortage) {
+							surplus = shrinkTot - shortage;
+							shrinkTot = shortage;
+						}
 
 					} else if (!failed) {
 						// Time to shrink a group at a time
@@ -304,7 +313,7 @@ namespace BarInterface {
 				}
 
 				ret = freespace + shrinkTot;
-				freespace = 0;
+				freespace = surplus;
 			}
 
 			return ret;
