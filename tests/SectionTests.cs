@@ -145,6 +145,7 @@ namespace BarInterface.Tests
 				Assert.Equal(new Point(bar.Left - tip.Width, Math.Min(p.Y, bar.Bottom - tip.Height)), tip.Location);
 				Assert.Equal(50, item.Height);
 				Group group = (Group) item.Parent.Parent;
+				Assert.Equal(16 + item.Parent.Controls.Cast<Control>().Sum(c => c.Height), group.Height);
 				p = group.PointToScreen(new Point(20, 8));
 				Ui.Xdo(string.Format("mousemove {0} {1}", p.X, p.Y));
 				Assert.Same(group, tip.SourceControl);

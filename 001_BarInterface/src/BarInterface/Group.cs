@@ -276,6 +276,8 @@ namespace BarInterface {
 				foreach (Item itm in items)
 					if (itm.MouseCheck(tooltip)) {
 						ret = true;
+						// A hovered item may have grown.
+						ResizeGroup();
 						break;
 					}
 			}

@@ -189,7 +189,9 @@ namespace BarInterface {
 			bool ret = false;
 			if (viewPanel.RectangleToScreen(viewPanel.ClientRectangle).Contains(Cursor.Position)) {
 				ret = true;
-				Expand(focusGrowth);
+				// The growth is asked of the section, and what the item can't take goes back.
+				if (!IsMax)
+					group.Section.ReleaseSpace(Expand(group.Section.RequestSpace(focusGrowth)));
 
 				if (this != tooltip.SourceControl)
 					tooltip.SetToolDisplay(this, GetTooltipView());
