@@ -31,11 +31,14 @@ namespace BarInterface {
 		}
 
 		/// <summary>
-		/// Adds a view without clearing earlier ones.
+		/// Replaces the view with one built at the size.
 		/// </summary>
 		public void ResetView(Size size) {
 			SuspendLayout();
 			this.Size = size;
+			for (int i = viewPanel.Controls.Count - 1; i >= 0; i--)
+				viewPanel.Controls[i].Dispose();
+			viewPanel.Controls.Clear();
 			Control v = GetView(size);
 			viewPanel.Controls.Add(v);
 			v.SendToBack();
@@ -138,6 +141,8 @@ namespace BarInterface {
 			}
 
 			// The old view is discarded and rebuilt at the new size.
+			for (int i = viewPanel.Controls.Count - 1; i >= 0; i--)
+				viewPanel.Controls[i].Dispose();
 			viewPanel.Controls.Clear();
 			this.Height = goal;
 			Control v = GetView(new Size(group.ItemWidth, goal));
@@ -173,6 +178,8 @@ namespace BarInterface {
 
 			// The view is rebuilt only when the height actually changes.
 			if (balance != expansion) {
+				for (int i = viewPanel.Controls.Count - 1; i >= 0; i--)
+					viewPanel.Controls[i].Dispose();
 				viewPanel.Controls.Clear();
 				Control v = GetView(new Size(group.ItemWidth, goal));
 				v.Size = new Size(group.ItemWidth, goal);
