@@ -99,13 +99,15 @@ namespace BarInterface
 
 		/// <summary>
 		/// Rebinds only when the source changes, so repeated calls for the same source do not stack
-		/// extra SizeChanged handlers; earlier views keep their handler.
+		/// extra SizeChanged handlers; the earlier view loses its handler.
 		/// </summary>
 		public void SetToolDisplay(System.Windows.Forms.Control sourceControl, System.Windows.Forms.Control displayControl) 
 		{
 			if (source == null || sourceControl != source) 
 			{
 				this.source = sourceControl;
+				if (view != null)
+					view.SizeChanged -= new EventHandler(view_SizeChanged);
 				this.view = displayControl;
 				view.SizeChanged += new EventHandler(view_SizeChanged);
 
