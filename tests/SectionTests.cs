@@ -104,9 +104,10 @@ namespace BarInterface.Tests
 			// A smaller section counts the aggregate's own height.
 			section.Height = 140;
 			Assert.Equal(panel.Height, panel.Controls.Cast<Control>().Sum(c => c.Height));
-			section.Height = 400;
+			section.Height = 21 + 250;
 			Assert.Equal(0, aggregate.Count);
 			Assert.Null(aggregate.Parent);
+			Assert.Equal(250, panel.Controls.Cast<Control>().Sum(c => c.Height));
 			Assert.All(groups, g => Assert.Same(panel, g.Parent));
 			// Once every group is folded, a further request is granted what is free, without failing.
 			Group only = new Group();

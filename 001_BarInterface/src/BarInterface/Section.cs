@@ -333,6 +333,9 @@ namespace BarInterface {
 						groups.Add(add);
 						released -= add.Height;
 					}
+					// The empty aggregate has left the panel, so its strip is free again.
+					if (aggItem.Count == 0)
+						released += aggItem.Minsize;
 
 				} else {
 					failed = true;
