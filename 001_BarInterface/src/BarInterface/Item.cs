@@ -36,14 +36,21 @@ namespace BarInterface {
 		public void ResetView(Size size) {
 			SuspendLayout();
 			this.Size = size;
-			for (int i = viewPanel.Controls.Count - 1; i >= 0; i--)
-				viewPanel.Controls[i].Dispose();
-			viewPanel.Controls.Clear();
+			ClearView();
 			Control v = GetView(size);
 			viewPanel.Controls.Add(v);
 			v.SendToBack();
 
 			ResumeLayout(true);
+		}
+
+		/// <summary>
+		/// The old views are disposed as they leave the panel.
+		/// </summary>
+		private void ClearView() {
+			for (int i = viewPanel.Controls.Count - 1; i >= 0; i--)
+				viewPanel.Controls[i].Dispose();
+			viewPanel.Controls.Clear();
 		}
 
 		/// <summary>
@@ -141,9 +148,7 @@ namespace BarInterface {
 			}
 
 			// The old view is discarded and rebuilt at the new size.
-			for (int i = viewPanel.Controls.Count - 1; i >= 0; i--)
-				viewPanel.Controls[i].Dispose();
-			viewPanel.Controls.Clear();
+			ClearView();
 			this.Height = goal;
 			Control v = GetView(new Size(group.ItemWidth, goal));
 			v.Size = new Size(group.ItemWidth, goal);
@@ -178,9 +183,7 @@ namespace BarInterface {
 
 			// The view is rebuilt only when the height actually changes.
 			if (balance != expansion) {
-				for (int i = viewPanel.Controls.Count - 1; i >= 0; i--)
-					viewPanel.Controls[i].Dispose();
-				viewPanel.Controls.Clear();
+				ClearView();
 				Control v = GetView(new Size(group.ItemWidth, goal));
 				v.Size = new Size(group.ItemWidth, goal);
 				this.Height = goal;
