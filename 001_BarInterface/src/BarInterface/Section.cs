@@ -218,7 +218,7 @@ namespace BarInterface {
 				foreach (Group g in groups)
 					freespace -= g.Height;
 				if (groupPanel.Contains(aggItem))
-					freespace -= aggItem.Height;
+					freespace -= aggItem.Minsize;
 
 				foreach (Group g in groups)
 					g.Width = groupPanel.Width;
