@@ -229,11 +229,11 @@ namespace BarInterface {
 					freespace = 0;
 					RequestSpace(deficit);
 				} else {
-					int temp = freespace;
+					int surplus = freespace;
 					// ReleaseSpace adds its leftover to freespace, so zeroing here keeps the
 					// surplus from being counted twice.
 					freespace = 0;
-					ReleaseSpace(temp);
+					ReleaseSpace(surplus);
 				}
 			}
 		}
@@ -302,12 +302,12 @@ namespace BarInterface {
 						int extra = shortage - shrinkTot - divGroup * todo.Count;
 
 						for (int i = 0; i < todo.Count; i++) {
-							int magSize = divGroup;
-							if (i < extra) magSize++;
+							int share = divGroup;
+							if (i < extra) share++;
 
 							Group grp = (Group)todo[i];
-							int result = grp.Shrink(magSize);
-							shrinkTot += magSize - result;
+							int result = grp.Shrink(share);
+							shrinkTot += share - result;
 						}
 					}
 				}
@@ -341,23 +341,23 @@ namespace BarInterface {
 					failed = true;
 
 					ArrayList todo = new ArrayList();
-					foreach (Group itm in groups)
-						if (!itm.IsMax) {
-							todo.Add(itm);
+					foreach (Group grp in groups)
+						if (!grp.IsMax) {
+							todo.Add(grp);
 							failed = false;
 						}
 
 					if (!failed) {
-						int divideItem = released / todo.Count;
-						int extra = released - divideItem * todo.Count;
+						int divGroup = released / todo.Count;
+						int extra = released - divGroup * todo.Count;
 
 						for (int i = 0; i < todo.Count; i++) {
-							int magic = divideItem;
-							if (i < extra) magic++;
+							int share = divGroup;
+							if (i < extra) share++;
 
-							Group itm = (Group)todo[i];
-							int result = itm.Expand(magic);
-							released -= magic - result;
+							Group grp = (Group)todo[i];
+							int result = grp.Expand(share);
+							released -= share - result;
 						}
 					}
 				}
