@@ -209,11 +209,11 @@ namespace BarInterface {
 					int extra = shrinkSpace - divideItem * todo.Count;
 
 					for (int i = 0; i < todo.Count; i++) {
-						int magic = divideItem;
-						if (i < extra) magic++;
+						int share = divideItem;
+						if (i < extra) share++;
 
-						int result = ((Item)todo[i]).Shrink(magic);
-						shrinkSpace -= magic - result;
+						int result = ((Item)todo[i]).Shrink(share);
+						shrinkSpace -= share - result;
 					}
 				}
 			}
@@ -247,11 +247,11 @@ namespace BarInterface {
 					int extra = expandSpace - divideItem * todo.Count;
 
 					for (int i = 0; i < todo.Count; i++) {
-						int magic = divideItem;
-						if (i < extra) magic++;
+						int share = divideItem;
+						if (i < extra) share++;
 
-						int result = ((Item)todo[i]).Expand(magic);
-						expandSpace -= magic - result;
+						int result = ((Item)todo[i]).Expand(share);
+						expandSpace -= share - result;
 					}
 				}
 			}
