@@ -164,8 +164,7 @@ namespace BarInterface {
 		public void AddItem(Item item) {
 			item.Width = this.itemPanel.Width;
 			item.Dock = DockStyle.Top;
-			int h = Section.RequestSpace(item.Height);
-			item.Height = h;
+			item.Height = Section.RequestSpace(item.Height);
 			items.Add(item);
 			itemPanel.Controls.Add(item);
 			ResizeGroup();
