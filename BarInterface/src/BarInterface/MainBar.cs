@@ -131,18 +131,18 @@ namespace BarInterface {
 		/// the tooltip stays active only while the cursor is over it.
 		/// </summary>
 		private void tooltipTmr_Tick(object sender, EventArgs e) {
-			bool m = false;
+			bool hovered = false;
 			if (sectionPanel.RectangleToScreen(sectionPanel.ClientRectangle).Contains(Cursor.Position)) {
 				foreach (Section s in sections)
 					if (s.MouseCheck(tooltip)) {
 						tooltip.MoveToCursor(this);
-						m = true;
+						hovered = true;
 						break;
 					}
 			} else if (tooltip.Visible)
-				m = tooltip.MouseCheck();
+				hovered = tooltip.MouseCheck();
 
-			if (m) { 
+			if (hovered) { 
 				tooltip.Active();
 			} else
 				tooltip.InActive();
